@@ -8,9 +8,9 @@ namespace Pixels3d
     public struct VertexColor
     {
         /// <summary>
-        /// Fields are declared in R, B, G order, so a raw memory layout of this struct is not RGB.
+        /// Fields are declared in R, G, B order, as GL reads a colour array.
         /// </summary>
-        public float R, B, G;
+        public float R, G, B;
 
         public VertexColor(float r, float g, float b)
         {
@@ -40,8 +40,7 @@ namespace Pixels3d
         
 
         /// <summary>
-        /// Only positions are sent to GL; the color list is converted but never bound, so colors
-        /// have no effect here.
+        /// Sends positions and colors to GL, index-aligned, and draws them.
         /// </summary>
         public void Render()
         {
@@ -49,14 +48,17 @@ namespace Pixels3d
             var colorList = ColorList.ToArray();
 
             GL.VertexPointer<Vertex>(3, VertexPointerType.Float, 0, list);
+            GL.ColorPointer<VertexColor>(3, ColorPointerType.Float, 0, colorList);
             
             GL.EnableClientState(ArrayCap.VertexArray);
+            GL.EnableClientState(ArrayCap.ColorArray);
 
             // Quads take four vertices each, so the vertex count should be a multiple of 4 for
             // every cell to draw.
             GL.DrawArrays(BeginMode.Quads, 0, list.Length);
 
             GL.DisableClientState(ArrayCap.VertexArray);
+            GL.DisableClientState(ArrayCap.ColorArray);
         }
 
         /// <summary>

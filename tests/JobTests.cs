@@ -67,7 +67,7 @@ namespace Pixels3d.Tests
         }
 
         [Fact]
-        public void ViewShowsThePicturesPixels()
+        public void ViewShowsThePicturesPixelsInTheirColours()
         {
             var path = Path.Combine(Path.GetTempPath(), "pixels3d-view.png");
             using (var bitmap = new Bitmap(3, 1))
@@ -79,18 +79,22 @@ namespace Pixels3d.Tests
             }
             PixelList.CurrentList = PixelList.FromFile(path);
 
-            var centre = window.On(() =>
+            var pixels = window.On(() =>
             {
                 window.Form.ClientSize = new Size(300, 300);
                 GlSurface.Instance.zoom = 2;
                 GlSurface.Instance.angleX = GlSurface.Instance.angleY = 0;
                 control.Refresh();
-                var pixel = new byte[3];
-                GL.ReadPixels(control.Width / 2, control.Height / 2, 1, 1, OpenTK.Graphics.OpenGL.PixelFormat.Rgb, PixelType.UnsignedByte, pixel);
-                return pixel;
+                // At zoom 2 the view is 4 units high, so a pixel's square is a quarter of the height.
+                var left = new byte[3];
+                var centre = new byte[3];
+                GL.ReadPixels(150 - 75, 150, 1, 1, OpenTK.Graphics.OpenGL.PixelFormat.Rgb, PixelType.UnsignedByte, left);
+                GL.ReadPixels(150, 150, 1, 1, OpenTK.Graphics.OpenGL.PixelFormat.Rgb, PixelType.UnsignedByte, centre);
+                return new[] { left, centre };
             });
 
-            Assert.NotEqual(new byte[] { 0, 0, 0 }, centre);
+            Assert.Equal(new byte[] { 255, 0, 0 }, pixels[0]);
+            Assert.Equal(new byte[] { 0, 255, 0 }, pixels[1]);
         }
 
         [Fact]
