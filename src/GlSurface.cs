@@ -49,12 +49,12 @@ namespace Pixels3d
         private void Control_MouseWheel(object sender, MouseEventArgs e)
         {
             // Wheel down moves the camera away by 5 units per notch, any other delta moves it
-            // closer; zoom has no bound.
+            // closer, but never onto the origin it looks at.
             if (e.Delta < 0)
             {
                 zoom += 5;
             }
-            else
+            else if (zoom > 5)
             {
                 zoom -= 5;
             }
@@ -84,7 +84,7 @@ namespace Pixels3d
         }
         public void MouseUp(MouseEventArgs e)
         {
-            if ((System.Windows.Forms.Control.MouseButtons & System.Windows.Forms.MouseButtons.Left) == System.Windows.Forms.MouseButtons.Left)
+            if ((e.Button & System.Windows.Forms.MouseButtons.Left) == System.Windows.Forms.MouseButtons.Left)
             {
                 dragging = false;
             }
@@ -94,11 +94,10 @@ namespace Pixels3d
             if ((System.Windows.Forms.Control.MouseButtons & System.Windows.Forms.MouseButtons.Left) == System.Windows.Forms.MouseButtons.Left && dragging == true)
             {
                 var currentPos = ScreenPointToGlPoint(ControlPointToGlPoint(new Point(e.X, e.Y), Control));
-                // dragPos is never refreshed during a drag, so each move adds the full offset from
-                // the press point again and rotation keeps accelerating while the mouse is held
-                // away from it.
+                // Turns by the offset from the last position only, so the view tracks the mouse.
                 var deltaX = dragPos.X - currentPos.X;
                 var deltaY = dragPos.Y - currentPos.Y;
+                dragPos = currentPos;
 
                 angleX += deltaX * 2;
                 angleY += deltaY * 2;
@@ -153,9 +152,8 @@ namespace Pixels3d
                 control.ClientSize = new System.Drawing.Size(control.ClientSize.Width, 1);
             GL.Viewport(0, 0, control.ClientSize.Width, control.ClientSize.Height);
 
-            // Uses the outer control size while the viewport uses the client size, so borders
-            // slightly skew the ratio.
-            var aspectRatio = (float)Control.Width / Control.Height;
+            // Uses the client size, as the viewport does.
+            var aspectRatio = (float)control.ClientSize.Width / control.ClientSize.Height;
             GL.MatrixMode(MatrixMode.Projection);            
             GL.LoadIdentity();
             GluPerspective(90, aspectRatio, 1.0, 500.0);

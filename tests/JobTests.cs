@@ -108,6 +108,11 @@ namespace Pixels3d.Tests
             Assert.Equal(before + 5, window.On(() => GlSurface.Instance.zoom));
             Xdo("click 4");
             Assert.Equal(before, window.On(() => GlSurface.Instance.zoom));
+
+            // Ten notches up from the default stop short of the origin the camera looks at.
+            window.On(() => GlSurface.Instance.zoom = 50);
+            Xdo("click --repeat 10 4");
+            Assert.True(window.On(() => GlSurface.Instance.zoom) > 0);
         }
 
         [Fact]
@@ -126,6 +131,14 @@ namespace Pixels3d.Tests
             var after = Angles();
             Assert.NotEqual(before[0], after[0]);
             Assert.NotEqual(before[1], after[1]);
+
+            // Each move turns by its own step, so dragging out and back to the press point turns nothing.
+            Xdo("mousedown 1");
+            Xdo("mousemove " + (centre.X + 40) + " " + (centre.Y + 30));
+            Xdo("mousemove " + centre.X + " " + centre.Y);
+            Xdo("mouseup 1");
+            Assert.Equal(after[0], Angles()[0], 3);
+            Assert.Equal(after[1], Angles()[1], 3);
         }
 
         [Fact]
