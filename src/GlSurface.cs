@@ -145,15 +145,13 @@ namespace Pixels3d
             EventArgs e
             )
         {
-            var control = Control;
-
             // A zero height would make the aspect ratio divide by zero, so it is clamped to 1.
-            if (control.ClientSize.Height == 0)
-                control.ClientSize = new System.Drawing.Size(control.ClientSize.Width, 1);
-            GL.Viewport(0, 0, control.ClientSize.Width, control.ClientSize.Height);
+            if (Control.ClientSize.Height == 0)
+                Control.ClientSize = new System.Drawing.Size(Control.ClientSize.Width, 1);
+            GL.Viewport(0, 0, Control.ClientSize.Width, Control.ClientSize.Height);
 
             // Uses the client size, as the viewport does.
-            var aspectRatio = (float)control.ClientSize.Width / control.ClientSize.Height;
+            var aspectRatio = (float)Control.ClientSize.Width / Control.ClientSize.Height;
             GL.MatrixMode(MatrixMode.Projection);            
             GL.LoadIdentity();
             GluPerspective(90, aspectRatio, 1.0, 500.0);
