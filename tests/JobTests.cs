@@ -137,8 +137,9 @@ namespace Pixels3d.Tests
             Xdo("mousemove " + (centre.X + 40) + " " + (centre.Y + 30));
             Xdo("mousemove " + centre.X + " " + centre.Y);
             Xdo("mouseup 1");
-            Assert.Equal(after[0], Angles()[0], 3);
-            Assert.Equal(after[1], Angles()[1], 3);
+            var back = Angles();
+            Assert.Equal(after[0], back[0], 3);
+            Assert.Equal(after[1], back[1], 3);
         }
 
         [Fact]
